@@ -28,6 +28,6 @@ namespace CydeRex.Store
         /// Pushes a product's price and item changes to the tills.
         /// </summary>
         CTS.Framework.ServiceResult UpdateItem(ProductEntity product, 
-            Biz.PosQueueService posQueueService, Data.AppDb.AppDb db);
+            Biz.PosQueueService posQueueService, CydeRex.Data.AppDb.AppDb db);
     }
 }
