@@ -9,9 +9,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     public enum EntityState
     {
         New,
-        Fetched,
-        OutOfSync,
-        Deleted
+        Fetched
     }
 
     public class EntityField2
