@@ -1,4 +1,3 @@
-using System.Reflection;
 using CTS.Data;
 using CydeRex.Shared.Dal.DatabaseSpecific;
 using CydeRex.Shared.Dal.EntityClasses;
@@ -14,11 +13,6 @@ namespace CydeRex.Shared.Biz
     /// </summary>
     public class ProductService
     {
-        private static string ApplicationName
-        {
-            get { return Assembly.GetEntryAssembly().GetName().Name; }
-        }
-
         public ProductEntity GetProductByUpc(string upc)
         {
             return Utils.FetchEntity(new ProductEntity(upc));
@@ -31,7 +25,7 @@ namespace CydeRex.Shared.Biz
         {
             short storeNumber = Settings.Shared.StoreNumber;
             ProductEntity pe = new ProductEntity(upc);
-            using (DataAccessAdapter adapter = Utils.NewAdapter(ConnectionType.Store, ApplicationName))
+            using (DataAccessAdapter adapter = Utils.NewAdapter(ConnectionType.Store, Utils.ApplicationName))
             {
                 if (adapter.FetchEntity(pe))
                 {
@@ -83,7 +77,7 @@ namespace CydeRex.Shared.Biz
             to.DealQty = from.DealQty;
             to.DealPrice = from.DealPrice;
             to.MultiPriceGroup = from.MultiPriceGroup;
-            to.AuditSource = ApplicationName;
+            to.AuditSource = Utils.ApplicationName;
             SaveEntity(to);
         }
 
@@ -94,10 +88,7 @@ namespace CydeRex.Shared.Biz
 
         public void SaveEntity(EntityBase2 entity, bool refetch)
         {
-            using (DataAccessAdapter adapter = Utils.NewAdapter(ConnectionType.Store, ApplicationName))
-            {
-                adapter.SaveEntity(entity, refetch);
-            }
+            Utils.SaveEntity(entity, refetch);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Drawing;
-using System.Reflection;
 using CTS.Data;
 using CTS.Framework;
 using CydeRex.Shared.Dal.DatabaseSpecific;
@@ -53,7 +52,7 @@ namespace CydeRex.Store.Biz
         public PosQueueHeaderEntity GetPosQueueHeaderByHeaderKey(int headerKey, bool withItems)
         {
             PosQueueHeaderEntity header = new PosQueueHeaderEntity(headerKey);
-            using (DataAccessAdapter adapter = CydeRex.Shared.Biz.Utils.NewAdapter(ConnectionType.Store, ApplicationName))
+            using (DataAccessAdapter adapter = CydeRex.Shared.Biz.Utils.NewAdapter(ConnectionType.Store, CydeRex.Shared.Biz.Utils.ApplicationName))
             {
                 adapter.FetchEntity(header);
                 if (withItems)
@@ -73,10 +72,7 @@ namespace CydeRex.Store.Biz
 
         public void SaveEntity(EntityBase2 entity, bool refetch)
         {
-            using (DataAccessAdapter adapter = CydeRex.Shared.Biz.Utils.NewAdapter(ConnectionType.Store, ApplicationName))
-            {
-                adapter.SaveEntity(entity, refetch);
-            }
+            CydeRex.Shared.Biz.Utils.SaveEntity(entity, refetch);
         }
 
         /// <summary>
@@ -103,11 +99,6 @@ namespace CydeRex.Store.Biz
                 result.Messages.Add(String.Format("{0:n0} items queued for batch {1:n0}", rows - 1, batchId));
             }
             return result;
-        }
-
-        private static string ApplicationName
-        {
-            get { return Assembly.GetEntryAssembly().GetName().Name; }
         }
 
         /// <summary>
