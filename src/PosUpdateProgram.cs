@@ -189,7 +189,7 @@ namespace CydeRex.Store
 									{
 										TimeSpan connDown = DateTime.Now.Subtract(downStart);
 										string upMsg = String.Format("POS connection restored.  Was down for {0:00}:{1:00}:{2:00}",
-											connDown.Hours, connDown.Minutes, connDown.Seconds);
+											(int)connDown.TotalHours, connDown.Minutes, connDown.Seconds);
 										pmm = new PosMonitorMessage(upMsg, Color.White, Color.Green);
 										pmm.IsError = true;
 										_posQueueService.LogToMonitor(pmm);
@@ -197,16 +197,17 @@ namespace CydeRex.Store
 									}
 									else
 									{
-										pmm = new PosMonitorMessage(sr.Exception.Message, Color.White, Color.Red);
+										string errMsg = sr.Exception != null ? sr.Exception.Message : sr.MessagesToString();
+										pmm = new PosMonitorMessage(errMsg, Color.White, Color.Red);
 										pmm.IsError = true;
 										_posQueueService.LogToMonitor(pmm);
-										Log.Error(sr.Exception.Message);
+										Log.Error(errMsg);
 										if (DateTime.Now.Subtract(lastEmail).TotalMinutes > 60)
 										{
 											TimeSpan connDown = DateTime.Now.Subtract(downStart);
 											Exception opsEmail = new Exception(
 												String.Format("{0} [down for {1:00}:{2:00}:{3:00}]",
-												origErrorMsg, connDown.Hours, connDown.Minutes, connDown.Seconds), sr.Exception);
+												origErrorMsg, (int)connDown.TotalHours, connDown.Minutes, connDown.Seconds), sr.Exception);
 											ExceptionHandler.Handle(opsEmail);
 											lastEmail = DateTime.Now;
 										}
@@ -228,8 +229,12 @@ namespace CydeRex.Store
 							}
 							finally
 							{
-								_appDb.Dispose();
-								_appDbNoTrack.Dispose();
+								if (_appDb != null)
+									_appDb.Dispose();
+								if (_appDbNoTrack != null)
+									_appDbNoTrack.Dispose();
+								_appDb = null;
+								_appDbNoTrack = null;
 							}
 							// The header keeps a null ProcessStopTime until ProcessPosBatch
 							// finishes, so after an RcoException this call returns the same header
@@ -260,7 +265,7 @@ namespace CydeRex.Store
 			}
 			catch (Exception ex)
 			{
-				Log.Error("ERROR", ex);
+				Log.Error(ex, "ERROR");
 				ca.ExitFatal(ex);
 				// The process is killed after ExitFatal so that no leftover thread keeps it alive.
 				Process.GetCurrentProcess().Kill();	// kill all threads
@@ -301,7 +306,7 @@ namespace CydeRex.Store
 				}
 				catch (SqlException ex)
 				{
-					Log.Error(ex.Message, ex);
+					Log.Error(ex, ex.Message);
 					// NOTE:  number 1205 is deadlock
 					if (ex.Number == 1205 || ex.Number == -2)
 					{
@@ -340,7 +345,7 @@ namespace CydeRex.Store
 				}
 				catch (SqlException ex)
 				{
-					Log.Error(ex.Message, ex);
+					Log.Error(ex, ex.Message);
 					// NOTE:  number 1205 is deadlock
 					// number 2 is 'pooling has finished' (PushDB down)
 					if (ex.Number == 1205 || ex.Number == 2)
@@ -371,8 +376,8 @@ namespace CydeRex.Store
 		{
 			PosMonitorMessage pmm = null;
 			DateTime lastEmail = new DateTime(1900, 1, 1);
-			// Blocks until the registers answer, checking once a minute. When a failed result
-			// carries no Exception, the loop body does nothing and the loop never ends.
+			// Blocks until the registers answer, checking once a minute. A failed result that
+			// carries no Exception is checked again without a message.
 			ServiceResult sr = _posInterface.TestConnection();
 			bool warning = false;
 			DateTime downStart = DateTime.MinValue;
@@ -402,18 +407,18 @@ namespace CydeRex.Store
 					pmm = new PosMonitorMessage(errMessage, Color.White, Color.Red);
 					pmm.IsError = true;
 					_posQueueService.LogToMonitor(pmm);
-					Thread.Sleep(60000);
-					_posInterface.ResetConnection();
-					sr = _posInterface.TestConnection();
-					warning = true;
 				}
+				Thread.Sleep(60000);
+				_posInterface.ResetConnection();
+				sr = _posInterface.TestConnection();
+				warning = true;
 			}
 
 			if (warning)
 			{
 				TimeSpan connDown = DateTime.Now.Subtract(downStart);
 				string msg = String.Format("POS connection restored.  Was down for {0:00}:{1:00}:{2:00}",
-					connDown.Hours, connDown.Minutes, connDown.Seconds);
+					(int)connDown.TotalHours, connDown.Minutes, connDown.Seconds);
 				pmm = new PosMonitorMessage(msg, Color.White, Color.Green);
 				pmm.IsError = true;
 				_posQueueService.LogToMonitor(pmm);
@@ -425,6 +430,7 @@ namespace CydeRex.Store
 			else
 			{
 				pmm = new PosMonitorMessage(String.Format("POS connection is up."), Color.White, Color.Green);
+				_posQueueService.LogToMonitor(pmm);
 			}
 		}
 
@@ -445,6 +451,8 @@ namespace CydeRex.Store
 					// header is not found still queues changes but is not stamped, audited or
 					// counted.
 					ServiceResult sr = _posQueueService.CreatePosUpdateBatch(batchId, null, "PosUpdate", "PosUpdate", "AutoApply", null, ca.Assembly.GetName().Name);
+					if (!sr.Successful)
+						continue;
 					pmm = new PosMonitorMessage(String.Format("Auto-applied batch {0:n0}: {1}.  Direction: {2}",
 						batchId, batchDesc, direction), Color.White, Color.Blue);
 					pmm.SignalRefresh = false;
@@ -764,7 +772,7 @@ namespace CydeRex.Store
 				DataTable dt = null;
 				// This retry is bounded by time, not only by count. A deadlock or timeout is
 				// retried every 30 seconds, but once five minutes have passed since this point the
-				// SqlException is rethrown. The loop also stops after five failed attempts.
+				// SqlException is rethrown. The fifth failed attempt rethrows it as well.
 				DateTime maxTime = DateTime.Now.AddMinutes(5);	// max time to retry
 
 				// find the most immediate batch (with normal pricing as a last resort)
@@ -781,13 +789,13 @@ namespace CydeRex.Store
 					}
 					catch (SqlException ex)
 					{
-						Log.Error(ex.Message, ex);
+						Log.Error(ex, ex.Message);
 						// NOTE:  number 1205 is deadlock
 						if (ex.Number == 1205 || ex.Number == -2)
 						{
 							retryCount--;
 							retries++;
-							if (DateTime.Now > maxTime)
+							if (retryCount == 0 || DateTime.Now > maxTime)
 								throw;
 
 							Log.Debug("retry in 30 seconds...");
@@ -904,7 +912,7 @@ namespace CydeRex.Store
 					// for example an old price of 3.00 for 2 gives 1.50; a new scan price of 1.25
 					// differs and writes a WIC audit row.
 					decimal wicPrice = MathUtils.SafeDivide(pp.Price,pp.DealQty,2);
-					if (posPrice != wicPrice)
+					if (Math.Round(posPrice, 2) != wicPrice)
 					{
 						_appDb.Audit.Insert(new Audit
 						{
@@ -1223,12 +1231,15 @@ namespace CydeRex.Store
 				reg4680 = null;
 				ps = null;
 				pp = null;
-				pe.Register4680.Clear();
-				pe.Register4680.Dispose();
-				pe.ProductPrice.Clear();
-				pe.ProductPrice.Dispose();
-				pe.ProductStore.Clear();
-				pe.ProductStore.Dispose();
+				if (pe != null)
+				{
+					pe.Register4680.Clear();
+					pe.Register4680.Dispose();
+					pe.ProductPrice.Clear();
+					pe.ProductPrice.Dispose();
+					pe.ProductStore.Clear();
+					pe.ProductStore.Dispose();
+				}
 				pe = null;
 			}
 		}
