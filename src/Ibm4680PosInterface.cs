@@ -150,7 +150,7 @@ namespace CydeRex.Store
             var register4680 = product.Register4680[0];
 
             if (product.ProductStore.Count == 0) throw new ApplicationException(String.Format("ProductStore not found.  Upc:{0}, Store:{1}", product.Upc, Settings.Shared.StoreNumber));
-            var ProductStore = product.ProductStore[0];
+            var productStore = product.ProductStore[0];
 
             ItemRecord itemRecord = new ItemRecord();
 
@@ -220,9 +220,9 @@ namespace CydeRex.Store
             // unset.
             if ((itemRecord.ItemType != 6) && (itemRecord.ItemType != 7)) // Not a Mfg or Store Coupon
             {
-                string cUpc = String.Format("{0}", ProductStore.CouponUpc).Trim();
+                string cUpc = String.Format("{0}", productStore.CouponUpc).Trim();
                 if (cUpc != string.Empty)
-                    itemRecord.LinkedItemCode = ProductStore.CouponUpc;
+                    itemRecord.LinkedItemCode = productStore.CouponUpc;
                 else
                     if (register4680.LinkCode > 0) itemRecord.LinkedItemCode = String.Format("{0}", register4680.LinkCode);
             }
@@ -231,18 +231,18 @@ namespace CydeRex.Store
 
             // When an update flag is off, the field is marked as not specified so the write leaves
             // the register's value alone instead of sending false.
-            if (Settings.Store.Pos_Ibm_UpdateWicFlag) itemRecord.WicItem = ProductStore.Wic; else itemRecord.WicItemSpecified = false;
-            if (Settings.Store.Pos_Ibm_UpdateWicCvvFlag) itemRecord.WicCvbItem = ProductStore.WicCvv; else itemRecord.WicCvbItemSpecified = false;
+            if (Settings.Store.Pos_Ibm_UpdateWicFlag) itemRecord.WicItem = productStore.Wic; else itemRecord.WicItemSpecified = false;
+            if (Settings.Store.Pos_Ibm_UpdateWicCvvFlag) itemRecord.WicCvbItem = productStore.WicCvv; else itemRecord.WicCvbItemSpecified = false;
 
             itemRecord.NoItemMovementKept = (!register4680.KeepItemMovement);
             itemRecord.PriceRequired = register4680.PriceRequired;
             itemRecord.WeightPriceRequired = register4680.WeightPriceRequired;
             itemRecord.NotTerminalItemRecord = (!register4680.TerminalItemRecord);
-            itemRecord.TaxA = ProductStore.TaxA;
-            itemRecord.TaxB = ProductStore.TaxB;
-            itemRecord.TaxC = ProductStore.TaxC;
-            itemRecord.TaxD = ProductStore.TaxD;
-            itemRecord.FoodStamp = ProductStore.FoodStamp;
+            itemRecord.TaxA = productStore.TaxA;
+            itemRecord.TaxB = productStore.TaxB;
+            itemRecord.TaxC = productStore.TaxC;
+            itemRecord.TaxD = productStore.TaxD;
+            itemRecord.FoodStamp = productStore.FoodStamp;
             itemRecord.TradingStamp = register4680.ApplyPoints;
             itemRecord.NonDiscountable = (!register4680.Discountable);
             itemRecord.CouponValueMultNotAllowed = (!register4680.CouponMultiple);
@@ -262,18 +262,18 @@ namespace CydeRex.Store
             itemRecord.ItemLinksToDeposit = (register4680.ItemLinkToDeposit == 0 ? false : true);
             itemRecord.CouponFamilyPrevious = register4680.CouponFamilyPrevious;
             itemRecord.CouponFamilyCurrent = register4680.CouponFamilyCurrent;
-            if (Settings.Store.Pos_Ibm_UpdateFsaQhpFlag) itemRecord.FsaQhpItem = ProductStore.QhpQualifiedHealthcareItem; else itemRecord.FsaQhpItemSpecified = false;
-            if (Settings.Store.Pos_Ibm_UpdateFsaRxFlag) itemRecord.FsaRxItem = ProductStore.RxPrescriptionItem; else itemRecord.FsaRxItemSpecified = false;
+            if (Settings.Store.Pos_Ibm_UpdateFsaQhpFlag) itemRecord.FsaQhpItem = productStore.QhpQualifiedHealthcareItem; else itemRecord.FsaQhpItemSpecified = false;
+            if (Settings.Store.Pos_Ibm_UpdateFsaRxFlag) itemRecord.FsaRxItem = productStore.RxPrescriptionItem; else itemRecord.FsaRxItemSpecified = false;
 
-            bool dpsetup = false;
+            bool wrongDepositSetup = false;
             // For non-coupons, the deposit link flag and UserData2 must agree: both set or both
             // clear. Any mismatch is logged, audited and the item is not written.
             if ((itemRecord.ItemType != 6) && (itemRecord.ItemType != 7)) // Not a Mfg or Store Coupon
             {
-                if ((itemRecord.ItemLinksToDeposit == true) && (itemRecord.UserExit2 == 0)) dpsetup = true;
-                if ((itemRecord.ItemLinksToDeposit == false) && (itemRecord.UserExit2 != 0)) dpsetup = true;
+                if ((itemRecord.ItemLinksToDeposit == true) && (itemRecord.UserExit2 == 0)) wrongDepositSetup = true;
+                if ((itemRecord.ItemLinksToDeposit == false) && (itemRecord.UserExit2 != 0)) wrongDepositSetup = true;
 
-                if (dpsetup == true)
+                if (wrongDepositSetup == true)
                 {
                     string msg = String.Format("Wrong deposit setup: ItemLinksToDeposit:{0}, UserData2:{1}",
                         (itemRecord.ItemLinksToDeposit == true ? "Y" : "N"),
@@ -330,7 +330,7 @@ namespace CydeRex.Store
             }
 
             // Only a QtyOnOrder of exactly 1 sets this flag.
-            itemRecord.LottoAAV = ProductStore.QtyOnOrder == 1;
+            itemRecord.LottoAAV = productStore.QtyOnOrder == 1;
             // The write throws on failure; the monitor entry and success result below are reached
             // only after a successful write.
             if (Settings.Store.Pos_Ibm_SaItemRecordLength == IbmSAItemRecordLength._46byte)

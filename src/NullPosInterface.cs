@@ -71,7 +71,7 @@ namespace CydeRex.Store
             var register4680 = product.Register4680[0];
 
             if (product.ProductStore.Count == 0) throw new ApplicationException(String.Format("ProductStore not found.  Upc:{0}, Store:{1}", product.Upc, Settings.Shared.StoreNumber));
-            var ProductStore = product.ProductStore[0];
+            var productStore = product.ProductStore[0];
 
             Color foreColor = Color.Black;
             Color backColor = Color.White;

@@ -56,7 +56,7 @@ namespace CydeRex.Store
 
 		private static DateTime _startedTime;
 		private static DateTime _lastAutoApplyCheck;
-		private static DateTime _lastHeatbeat;
+		private static DateTime _lastHeartbeat;
 		private static SqlConnection _cnNoTrack;
 		#endregion Variables
 
@@ -110,13 +110,13 @@ namespace CydeRex.Store
 				while (continueProcessing)
 				{
 					// show heartbeat every hour
-					TimeSpan ts = DateTime.Now.Subtract(_lastHeatbeat);
-					// _lastHeatbeat starts at DateTime.MinValue, so the first pass logs a
+					TimeSpan ts = DateTime.Now.Subtract(_lastHeartbeat);
+					// _lastHeartbeat starts at DateTime.MinValue, so the first pass logs a
 					// heartbeat at once.
-					if (_lastHeatbeat == DateTime.MinValue || ts.TotalHours >= 1)
+					if (_lastHeartbeat == DateTime.MinValue || ts.TotalHours >= 1)
 					{
 						Log.Debug(".");
-						_lastHeatbeat = DateTime.Now;
+						_lastHeartbeat = DateTime.Now;
 					}
 
 					PosMonitorMessage pmm = null;
@@ -1170,9 +1170,9 @@ namespace CydeRex.Store
 					UpdatePOS(copyUpc);
 
 				// send the deposit/file 01 as well since it's not linked to the items
-				ServiceResult punSR = UpdatePOS(pqi.Upc);
-				if (punSR.Messages.Count > 0)
-					logMessage.AppendFormat(", {0}", punSR.MessagesToString());
+				ServiceResult updatePosResult = UpdatePOS(pqi.Upc);
+				if (updatePosResult.Messages.Count > 0)
+					logMessage.AppendFormat(", {0}", updatePosResult.MessagesToString());
 				#endregion UpcBasic links
 
 				#region ProductBatchDetailStore result
