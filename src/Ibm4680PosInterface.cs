@@ -208,10 +208,9 @@ namespace CydeRex.Store
                 itemRecord.DealPrice = (double)price.Price;
             }
 
-            // The casts throw if the deal quantity or group does not fit; ProductType must parse
-            // as a short or the whole update throws.
-            itemRecord.SaleQuantity = (int)price.DealQty;
-            itemRecord.MpGroup = (short)price.MultiPriceGroup;
+            // ProductType must parse as a short or the whole update throws.
+            itemRecord.SaleQuantity = price.DealQty;
+            itemRecord.MpGroup = price.MultiPriceGroup;
             itemRecord.ItemType = short.Parse(product.ProductType);
             itemRecord.ItemName = register4680.Posdescription;
             itemRecord.Department = product.DepartmentId;
@@ -293,7 +292,7 @@ namespace CydeRex.Store
                         AuditAction = "DataFix",
                         Key1 = product.Upc,
                         RowDescr = msg,
-                        StoreId = (int)Settings.Shared.StoreNumber
+                        StoreId = Settings.Shared.StoreNumber
                     });
                     retVal.Successful = false;
                     retVal.Messages.Add(msg);

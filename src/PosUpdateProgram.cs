@@ -619,7 +619,7 @@ namespace CydeRex.Store
 					{
 						AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 						Key1 = pe.Upc, RowDescr = message,
-						AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+						AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 					});
 					return;
 				}
@@ -689,7 +689,7 @@ namespace CydeRex.Store
 					{
 						AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 						Key1 = pe.Upc, RowDescr = logMsg,
-						AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+						AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 					});
 					return;
 				}
@@ -710,7 +710,7 @@ namespace CydeRex.Store
 					{
 						AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 						Key1 = pe.Upc, RowDescr = logMsg,
-						AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+						AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 					});
 					return;
 				}
@@ -738,7 +738,7 @@ namespace CydeRex.Store
 					{
 						AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 						Key1 = pe.Upc, RowDescr = logMsg,
-						AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+						AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 					});
 					return;
 				}
@@ -826,7 +826,7 @@ namespace CydeRex.Store
 						{
 							AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 							Key1 = upc, RowDescr = logMsg,
-							AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+							AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 						});
 						return;
 					}
@@ -859,7 +859,7 @@ namespace CydeRex.Store
 						{
 							AuditType = AuditType.PosQueue, AuditAction = "DataFix",
 							Key1 = upc, RowDescr = logMsg,
-							AppUser = pqi.PosQueueHeader.LoginName, StoreId = (int)Settings.Shared.StoreNumber
+							AppUser = pqi.PosQueueHeader.LoginName, StoreId = Settings.Shared.StoreNumber
 						});
 						return;
 					}
@@ -918,7 +918,7 @@ namespace CydeRex.Store
 						{
 							AuditType = AuditType.PosQueue, AuditAction = "WIC",
 							Key1 = upc, ColName = "UnitPrice", NewVal = String.Format("{0:n2}",posPrice), OldVal = String.Format("{0:n2}",wicPrice),
-							AppUser = pqi.PosQueueHeader.LoginName, HostName = Environment.MachineName, StoreId = (int)Settings.Shared.StoreNumber,
+							AppUser = pqi.PosQueueHeader.LoginName, HostName = Environment.MachineName, StoreId = Settings.Shared.StoreNumber,
 							RowDescr = String.Format("Normal Price: {0}/{1:n2}", fap.DealQty, fap.Price)
 						});
 					}
@@ -983,7 +983,7 @@ namespace CydeRex.Store
 								// keep the first decision.
 								if (forceDiscountable && !restoreDiscountable)
 								{
-									ProductBatchDetailStore pbs = _appDb.ProductBatchDetailStore.Get(pbh.BatchId, (int)Settings.Shared.StoreNumber, upc);
+									ProductBatchDetailStore pbs = _appDb.ProductBatchDetailStore.Get(pbh.BatchId, Settings.Shared.StoreNumber, upc);
 									if (reg4680.Discountable && pbs == null)
 									{
 										// only update if it's ON
@@ -993,7 +993,7 @@ namespace CydeRex.Store
 											_appDb.ProductBatchDetailStore.Insert(new ProductBatchDetailStore
 											{
 												BatchId = pbh.BatchId,
-												StoreId = (int)Settings.Shared.StoreNumber,
+												StoreId = Settings.Shared.StoreNumber,
 												Upc = upc,
 												EnableDiscountableAtBatchEnd = true
 											});
@@ -1010,7 +1010,7 @@ namespace CydeRex.Store
 										_appDb.ProductBatchDetailStore.Insert(new ProductBatchDetailStore
 										{
 											BatchId = pbh.BatchId,
-											StoreId = (int)Settings.Shared.StoreNumber,
+											StoreId = Settings.Shared.StoreNumber,
 											Upc = upc,
 											EnableDiscountableAtBatchEnd = false
 										});
@@ -1026,7 +1026,7 @@ namespace CydeRex.Store
 									}
 									else
 									{
-										ProductBatchDetailStore pbs = _appDb.ProductBatchDetailStore.Get(pbh.BatchId, (int)Settings.Shared.StoreNumber, upc);
+										ProductBatchDetailStore pbs = _appDb.ProductBatchDetailStore.Get(pbh.BatchId, Settings.Shared.StoreNumber, upc);
 										if(pbs != null)
 										{
 											// only update if it's OFF

@@ -74,7 +74,7 @@ namespace CydeRex.Store.Biz
                     RowDescr = description,
                     AppUser = appUser,
                     HostName = hostName,
-                    StoreId = (int)Settings.Shared.StoreNumber
+                    StoreId = Settings.Shared.StoreNumber
                 });
             }
         }
