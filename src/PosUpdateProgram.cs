@@ -145,7 +145,7 @@ namespace CydeRex.Store
 						// refresh settings
 						ca.LoadStaticSettings();
 
-						pmm = new PosMonitorMessage(String.Format("Sending maintenance now."), Color.White, Color.Green);
+						pmm = new PosMonitorMessage("Sending maintenance now.", Color.White, Color.Green);
 						pmm.IsError = true;
 						_posQueueService.LogToMonitor(pmm);
 
@@ -429,7 +429,7 @@ namespace CydeRex.Store
 			}
 			else
 			{
-				pmm = new PosMonitorMessage(String.Format("POS connection is up."), Color.White, Color.Green);
+				pmm = new PosMonitorMessage("POS connection is up.", Color.White, Color.Green);
 				_posQueueService.LogToMonitor(pmm);
 			}
 		}
