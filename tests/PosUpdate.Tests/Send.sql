@@ -1,4 +1,4 @@
--- Products for the send job; every product gets a normal price, a store row and a register row, then the
+-- Products for the send tests; every product gets a normal price, a store row and a register row, then the
 -- cases change them. Upc 0000000000066 and 0000000000067 are not on file.
 INSERT INTO Product VALUES ('0000000000011', '0', 1, 'NORMAL'), ('0000000000022', '0', 1, 'IN BATCH'),
     ('0000000000033', '0', 1, 'METHOD D'), ('0000000000044', '0', 1, 'METHOD E'), ('0020000000055', '0', 1, 'RANDOM WEIGHT'),
